@@ -41,4 +41,16 @@ namespace CubeCapture
         BlueEdges, // 青エッジ
         CubeIsSolved // キューブ完成
     }
+    /// <summary>
+    /// 色コード: the face-button order Front, Right, Back, Left, Down, Up (Settings.ColorTable)
+    /// </summary>
+    public enum ColorCode
+    {
+        Red,
+        Green,
+        Orange,
+        Blue,
+        White,
+        Yellow
+    }
 }

@@ -20,6 +20,8 @@ using static ControlLibrary.Win32API;
 using static CubeCapture.PuzzleSolving;
 using static WebcamApp.Webcam;
 using Size = System.Windows.Size;
+using Window = System.Windows.Window;
+using Point = System.Windows.Point;
 
 namespace CubeCapture
 {
@@ -894,10 +896,10 @@ namespace CubeCapture
                                 }
                                 else
                                 {
-                                    // The HTML path additionally rechecks data_kociemba.txt
+                                    // The HTML path additionally rechecks the scan file
                                     // through PuzzleSolving. That check's message overwrites msg
                                     // but is not shown.
-                                    string save = Path.Combine(App.WorkPath, "data_kociemba.txt");
+                                    string save = WebcamApp.Config.scandata_file;
                                     PuzzleSolving puzzle = new PuzzleSolving();
                                     msg = puzzle.CubeCheck(save);
                                     solve.SaveHtml(file, puzzle);
