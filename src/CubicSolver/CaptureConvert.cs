@@ -107,7 +107,7 @@ namespace CubicSolver
 			return result;
 		}
 
-		State GetState( string[] block )
+		internal State GetState( string[] block )
 		{
 			State state = new State();
 			

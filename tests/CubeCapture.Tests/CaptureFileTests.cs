@@ -59,7 +59,7 @@ namespace CubeCapture.Tests
             OldHeader(bw, 1);                       // SideState: one side of nine packed colours
             bw.Write(new byte[18]); bw.Write("LEFT"); bw.Write(new byte[5]);
             bw.Write(new byte[18]); bw.Write(9); bw.Write((byte)1);
-            for (int j = 0; j < 9; j++) bw.Write(0x0000FF + j);
+            for (int j = 0; j < 9; j++) bw.Write(0x102030 + j);
             bw.Write(new byte[5]);
             OldHeader(bw, 2);                       // ColorList: two swatches
             foreach (var (name, color) in new[] { ("FRONT", 0x1020FF), ("BACK", 0x00A5FF) })
@@ -76,7 +76,7 @@ namespace CubeCapture.Tests
             palette.OldDeserialize(br);
 
             Assert.Equal("LEFT", Assert.Single(state.Data).name);
-            Assert.Equal(new Scalar(0, 0, 0xFF + 8), state.Get("LEFT")[8]);
+            Assert.Equal(new Scalar(0x10, 0x20, 0x38), state.Get("LEFT")[8]);
             Assert.Equal(new Scalar(0x10, 0x20, 0xFF), palette.Get("FRONT"));
             Assert.Equal(new Scalar(0x00, 0xA5, 0xFF), palette.Get("BACK"));
             Assert.Equal(stream.Length, stream.Position);
