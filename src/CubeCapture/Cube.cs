@@ -52,29 +52,10 @@ namespace CubeCapture
         };
 
         /// <summary>
-        /// Text per StepCode, and per rotation code (3 × face + kind). Settings.SetCNames writes
-        /// FaceName without calling UpdateTable, so both follow FaceName by themselves too.
+        /// Text per StepCode, and per rotation code (3 × face + kind); UpdateTable fills them.
         /// </summary>
-        public static string[] StepCodeName
-        {
-            get
-            {
-                Refresh();
-                return _stepCodeName;
-            }
-        }
-        public static string[] ColorRotationName
-        {
-            get
-            {
-                Refresh();
-                return _colorRotationName;
-            }
-        }
-
-        private static readonly string[] _stepCodeName = new string[8];
-        private static readonly string[] _colorRotationName = new string[18];
-        private static string[] _tableNames = new string[0];
+        public static string[] StepCodeName = new string[8];
+        public static string[] ColorRotationName = new string[18];
 
         private static readonly string[] RotationMark = { "+90", "180", "-90" };
 
@@ -124,25 +105,16 @@ namespace CubeCapture
         /// </summary>
         public static void UpdateTable()
         {
-            _tableNames = (string[])FaceName.Clone();
             for (int code = 0; code < 18; code++)
             {
-                _colorRotationName[code] = FaceName[code / 3] + RotationMark[code % 3];
+                ColorRotationName[code] = FaceName[code / 3] + RotationMark[code % 3];
             }
             string[] keys = { "A_Edge", "A_Corner", "A_Layer2", "A_Cross", "A_Corner2", "A_Corner3", "A_Edge2", "A_Comp" };
             for (int i = 0; i < keys.Length; i++)
             {
                 // {0} is the first layer's colour for the first two steps, else the last layer's.
                 string text = Properties.Resources.ResourceManager.GetString(keys[i], Properties.Resources.Culture);
-                _stepCodeName[i] = string.Format(text ?? ((StepCode)i).ToString(), i < 2 ? FaceName[0] : FaceName[5]);
-            }
-        }
-
-        private static void Refresh()
-        {
-            if (!FaceName.SequenceEqual(_tableNames))
-            {
-                UpdateTable();
+                StepCodeName[i] = string.Format(text ?? ((StepCode)i).ToString(), i < 2 ? FaceName[0] : FaceName[5]);
             }
         }
 
@@ -159,8 +131,6 @@ namespace CubeCapture
             return _state[facelet];
         }
 
-        public bool IsSolved => IsSolvedState(_state);
-
         /// <summary>
         /// Turns the faces by rotation codes.
         /// </summary>
@@ -175,10 +145,6 @@ namespace CubeCapture
         /// </summary>
         public void TestUserColorArray(int[] colors)
         {
-            if (colors == null || colors.Length != 48)
-            {
-                throw new ArgumentException("48 facelets expected", nameof(colors));
-            }
             int[] count = new int[6];
             int missing = 0;
             foreach (int c in colors)
@@ -310,14 +276,21 @@ namespace CubeCapture
         #region Layer method
 
         // Each stage: the algorithms in relative notation, and whether a turn of the relative U
-        // face may come first. StepCode order.
+        // face may come first. StepCode order; a step is one or two of these (see Search).
         private static readonly (string[] algs, bool preTurn)[] Stages =
         {
+            // D edges: F brings an edge down; the others lift or flip one and keep the rest.
             (new[] { "F", "F'", "F2", "R' F R", "L F' L'", "R U R'", "L' U' L" }, true),
+            // D corners, into the front right slot.
             (new[] { "R U R'", "R U' R'", "F' U' F", "F' U F", "R U2 R' U' R U R'" }, true),
+            // Middle edges from UF into the right or left slot.
             (new[] { "U R U' R' U' F' U F", "U' L' U L U F U' F'" }, true),
+            // U cross: the colour of U up on its four edges.
             (new[] { "F R U R' U' F'", "F U R U' R' F'" }, true),
+            // U corners to their places: a 3-cycle and its inverse.
             (new[] { "U R U' L' U R' U' L", "L' U R U' L U R' U'" }, true),
+            // U corners turned: one corner twisted at the front right and another back after a
+            // turn of U; or Sune and its mirror, then the turn of U that puts the corners back.
             (new[] { "R' D' R D R' D' R D U D' R' D R D' R' D R U'",
                      "R' D' R D R' D' R D U2 D' R' D R D' R' D R U2",
                      "R' D' R D R' D' R D U' D' R' D R D' R' D R U",
@@ -326,10 +299,12 @@ namespace CubeCapture
                      "D' R' D R D' R' D R U' R' D' R D R' D' R D U",
                      "R U R' U R U2 R' U", "R U R' U R U2 R' U2", "R U R' U R U2 R' U'",
                      "R U2 R' U' R U' R' U", "R U2 R' U' R U' R' U2", "R U2 R' U' R U' R' U'" }, false),
+            // U edges to their places: a 3-cycle and its inverse.
             (new[] { "R U' R U R U R U' R' U' R2", "R2 U R U R' U' R' U' R' U R'" }, false),
         };
 
-        // Whole steps per stage: each algorithm for each front face, after each turn of U.
+        // Candidate steps per stage: each algorithm with each side face in front, after each
+        // turn of U.
         private static readonly Lazy<int[][][]> Macros = new Lazy<int[][][]>(() =>
             Stages.Select(stage =>
             {
@@ -373,8 +348,9 @@ namespace CubeCapture
         }
 
         /// <summary>
-        /// The shortest step of one or two whole steps that makes progress, the larger gain first
-        /// among steps of equal length.
+        /// The shortest run of one or two candidate steps that makes progress, the larger gain
+        /// first among runs of equal length. Progress: this stage further on, earlier stages and
+        /// the pieces already done in it kept.
         /// </summary>
         private int[] Search(int stage, (bool ok, int count, int mask) now)
         {
@@ -529,11 +505,6 @@ namespace CubeCapture
         private static int[] SolvedState()
         {
             return Enumerable.Range(0, 48).Select(f => f / 8).ToArray();
-        }
-
-        private static bool IsSolvedState(int[] s)
-        {
-            return Enumerable.Range(0, 48).All(f => s[f] == f / 8);
         }
 
         private static int[] Apply(int[] state, int[] codes)

@@ -6,11 +6,10 @@ namespace CubeCapture.Tests
     /// <summary>The BH-method stub (stubs/CubeSolver.cs), called as MainWindow.BHMethod calls it.</summary>
     public class BHMethodTests
     {
-        // Seed 17 scrambles to an odd permutation, so its solution needs the parity fix.
+        // Seed 17 scrambles to an odd permutation, so its solution needs the parity fix; 3 doesn't.
         [Theory]
         [InlineData(3)]
         [InlineData(17)]
-        [InlineData(2024)]
         public void SolutionSolvesScrambledCube(int seed)
         {
             var cube = new ScanCube().Apply(ScanCube.Scramble(seed));

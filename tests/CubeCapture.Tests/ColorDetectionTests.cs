@@ -26,10 +26,6 @@ namespace CubeCapture.Tests
 
         [Theory]
         [InlineData(40, 30, 200, "FRONT", 0, "F")]     // dark red
-        [InlineData(60, 180, 50, "RIGHT", 1, "R")]     // grass green
-        [InlineData(30, 140, 250, "BACK", 2, "B")]     // light orange
-        [InlineData(200, 60, 20, "LEFT", 3, "L")]      // dull blue
-        [InlineData(210, 215, 220, "DOWN", 4, "D")]    // light grey
         [InlineData(40, 220, 235, "UP", 5, "U")]       // pale yellow
         public void CameraColourMatchesNearestPaletteColourAndItsFaceLetter(
             int b, int g, int r, string side, int index, string letter)

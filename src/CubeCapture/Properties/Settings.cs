@@ -357,6 +357,7 @@ namespace CubeCapture.Properties
                 // Example: with i = 0, FaceName[0] receives strnames[(int)ColorCode.White].
                 Cube.FaceName[i] = strnames[orders[i]];
             }
+            Cube.UpdateTable();
         }
 
         /// <summary>
