@@ -109,12 +109,16 @@ namespace CubeCapture
             {
                 ColorRotationName[code] = FaceName[code / 3] + RotationMark[code % 3];
             }
-            string[] keys = { "A_Edge", "A_Corner", "A_Layer2", "A_Cross", "A_Corner2", "A_Corner3", "A_Edge2", "A_Comp" };
-            for (int i = 0; i < keys.Length; i++)
+            string[] texts =
+            {
+                Properties.Resources.A_Edge, Properties.Resources.A_Corner, Properties.Resources.A_Layer2,
+                Properties.Resources.A_Cross, Properties.Resources.A_Corner2, Properties.Resources.A_Corner3,
+                Properties.Resources.A_Edge2, Properties.Resources.A_Comp
+            };
+            for (int i = 0; i < texts.Length; i++)
             {
                 // {0} is the first layer's colour for the first two steps, else the last layer's.
-                string text = Properties.Resources.ResourceManager.GetString(keys[i], Properties.Resources.Culture);
-                StepCodeName[i] = string.Format(text ?? ((StepCode)i).ToString(), i < 2 ? FaceName[0] : FaceName[5]);
+                StepCodeName[i] = string.Format(texts[i], i < 2 ? FaceName[0] : FaceName[5]);
             }
         }
 
@@ -160,13 +164,13 @@ namespace CubeCapture
             }
             if (0 < missing)
             {
-                throw Error("A_Color2", missing);
+                throw Error(Properties.Resources.A_Color2, missing);
             }
             for (int c = 0; c < 6; c++)
             {
                 if (8 != count[c])
                 {
-                    throw Error("A_Color", FaceName[c], count[c]);
+                    throw Error(Properties.Resources.A_Color, FaceName[c], count[c]);
                 }
             }
 
@@ -180,11 +184,11 @@ namespace CubeCapture
                 int found = CornerLookup[(colors[f[0]] * 6 + colors[f[1]]) * 6 + colors[f[2]]];
                 if (found < 0)
                 {
-                    throw Error("A_UnCorner", FaceName[colors[f[0]]], FaceName[colors[f[1]]], FaceName[colors[f[2]]]);
+                    throw Error(Properties.Resources.A_UnCorner, FaceName[colors[f[0]]], FaceName[colors[f[1]]], FaceName[colors[f[2]]]);
                 }
                 if (used[found / 3])
                 {
-                    throw Error("A_Corner4", FaceName[colors[f[0]]], FaceName[colors[f[1]]], FaceName[colors[f[2]]]);
+                    throw Error(Properties.Resources.A_Corner4, FaceName[colors[f[0]]], FaceName[colors[f[1]]], FaceName[colors[f[2]]]);
                 }
                 used[found / 3] = true;
                 cornerPerm[p] = found / 3;
@@ -200,12 +204,12 @@ namespace CubeCapture
                 int found = EdgeLookup[colors[f[0]] * 6 + colors[f[1]]];
                 if (found < 0)
                 {
-                    throw Error("A_UnEdge", FaceName[colors[f[0]]], FaceName[colors[f[1]]]);
+                    throw Error(Properties.Resources.A_UnEdge, FaceName[colors[f[0]]], FaceName[colors[f[1]]]);
                 }
                 int piece = found / 2;
                 if (used[piece])
                 {
-                    throw Error("A_Edge3", FaceName[colors[f[0]]], FaceName[colors[f[1]]]);
+                    throw Error(Properties.Resources.A_Edge3, FaceName[colors[f[0]]], FaceName[colors[f[1]]]);
                 }
                 used[piece] = true;
                 edgePerm[p] = piece;
@@ -215,15 +219,15 @@ namespace CubeCapture
 
             if (0 != twist % 3)
             {
-                throw Error("A_Rotate");
+                throw Error(Properties.Resources.A_Rotate);
             }
             if (0 != flip % 2)
             {
-                throw Error("A_Rotate2");
+                throw Error(Properties.Resources.A_Rotate2);
             }
             if (Parity(cornerPerm) != Parity(edgePerm))
             {
-                throw Error("A_Move");
+                throw Error(Properties.Resources.A_Move);
             }
             _state = (int[])colors.Clone();
         }
@@ -251,10 +255,9 @@ namespace CubeCapture
             return lookup;
         }
 
-        private static ApplicationException Error(string key, params object[] args)
+        private static ApplicationException Error(string format, params object[] args)
         {
-            string text = Properties.Resources.ResourceManager.GetString(key, Properties.Resources.Culture) ?? key;
-            return new ApplicationException(string.Format(text, args));
+            return new ApplicationException(string.Format(format, args));
         }
 
         private static bool Parity(int[] perm)

@@ -65,8 +65,7 @@ namespace CubeCapture.Tests
             foreach (var (name, color) in new[] { ("FRONT", 0x1020FF), ("BACK", 0x00A5FF) })
             {
                 bw.Write(new byte[18]); bw.Write(name); bw.Write(new byte[5]);
-                bw.Write(new byte[18]); bw.Write("type"); bw.Write(0); bw.Write("1.0"); bw.Write((short)0);
-                bw.Write(color); bw.Write(new byte[5]);
+                OldHeader(bw, color);               // the colour block has the header's layout
             }
             stream.Position = 0;
             var br = new BinaryReader(stream);
