@@ -130,6 +130,11 @@ namespace CubeCapture
             return string.Join(" ", codes.Select(c => ColorRotationName[c]));
         }
 
+        /// <summary>
+        /// A cube that can be turned without turning this one (a turn replaces the state array).
+        /// </summary>
+        public Cube Copy() => (Cube)MemberwiseClone();
+
         public int FaceColor(int facelet)
         {
             return _state[facelet];

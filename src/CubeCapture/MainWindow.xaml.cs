@@ -95,9 +95,8 @@ namespace CubeCapture
             {
                 MsgBox.Show(this, Properties.Resources.E_DEVICE, Properties.Resources.TITLE,
                     MessageBoxButton.OK, MessageBoxImage.Warning);
-                // Close is requested here, but execution continues, so the camera task and batch
-                // handling below are still started.
                 Close();
+                return;
             }
             // Queued rather than awaited, so Loaded returns and the batch arguments are handled
             // before the first frame is captured.
@@ -261,7 +260,7 @@ namespace CubeCapture
 
         private void LoadSettingFile(string path)
         {
-            using (var file = new System.IO.FileStream(path, FileMode.Open))
+            using (var file = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 var bin = new System.IO.BinaryReader(file);
 
@@ -328,7 +327,7 @@ namespace CubeCapture
             Color[] color = new Color[6];
             string[] name = new string[6];
 
-            using (var file = new System.IO.FileStream(path, FileMode.Open))
+            using (var file = new System.IO.FileStream(path, FileMode.Open, FileAccess.Read))
             {
                 var bin = new System.IO.BinaryReader(file);
 
@@ -357,8 +356,8 @@ namespace CubeCapture
                     bin.ReadInt32();
 
                 // Ordinal comparison: this is true when moji sorts at or after "AM0426_12", which
-                // covers the _12, _24 and _36 variants. For plain "AM0426" it is false, and color
-                // and name keep their defaults: default(Color) and null names.
+                // covers the _12, _24 and _36 variants. A plain "AM0426" file holds no colours or
+                // names, so the current ones are kept, in file order (the inverse of org below).
                 if (0 >= string.Compare("AM0426_12", moji))
                 {
                     bin.ReadInt32();
@@ -369,6 +368,16 @@ namespace CubeCapture
                     for (int i = 0; i < 6; i++)
                     {
                         name[i] = bin.ReadString();
+                    }
+                }
+                else
+                {
+                    int[] org1 = [4, 3, 0, 1, 2, 5];
+                    for (int i = 0; i < 6; i++)
+                    {
+                        var c = Properties.Settings.Default.ColorTable[org1[i]];
+                        color[i] = Color.FromRgb(c.R, c.G, c.B);
+                        name[i] = Properties.Settings.Default.ColorNames[org1[i]];
                     }
                 }
             }
@@ -679,11 +688,13 @@ namespace CubeCapture
                     if (token.IsCancellationRequested)
                         break;
 
-                    int ret = webCamera.Capture(ImageData, keyCode);
+                    int key = keyCode;
+                    int ret = webCamera.Capture(ImageData, key);
                     
                     if (0 == ret)
                     {
-                        keyCode = 0;
+                        // Only the key handled is cleared; one pressed during Capture stays.
+                        lock (lockObj) { if (_keyCode == key) _keyCode = 0; }
 
                         // DataCheck shows message boxes, so it must run on the UI thread. Invoke
                         // blocks the capture thread until the user answers.
@@ -714,7 +725,7 @@ namespace CubeCapture
                     }
                     else if (1 == ret)
                     {
-                        keyCode = 0;
+                        lock (lockObj) { if (_keyCode == key) _keyCode = 0; }
                     }
                 }
                 // The camera is released on the worker thread that used it, after the loop ends.

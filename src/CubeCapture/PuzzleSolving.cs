@@ -63,7 +63,7 @@ namespace CubeCapture
     public class PuzzleSolving
     {
         private Cube Cube = new Cube();
-        public Cube Clone => Cube;
+        public Cube Clone => Cube.Copy();
 
         /// <summary>
         /// コンストラクタ

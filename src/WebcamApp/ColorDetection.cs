@@ -16,12 +16,12 @@ namespace WebcamApp {
 		public static ColorList cube_color_palette { get; private set; }
 
 		/// <summary>
-		/// Order matters: the display palette must exist first, since it is the fallback when no
-		/// calibration is stored, and conv_result_state reads the calibrated palette.
+		/// With no calibration stored, the calibrated palette starts as a copy of the display
+		/// colours; conv_result_state reads the calibrated palette.
 		/// </summary>
 		public static void __init__(System.Drawing.Color[] colors) {
 			setProminentColor(colors);
-			cube_color_palette = Config.get_color_palette(prominent_color_palette);
+			cube_color_palette = Config.get_color_palette(Config.get_convert_color(colors));
 			conv_result_state();
 		}
 
@@ -42,12 +42,12 @@ namespace WebcamApp {
 		// ROIの中央の色を取得する
 		public static Scalar get_dominant_color(Mat roi) {
 			try {
-				Mat reshape = roi.Reshape(3, 0);
+				using Mat reshape = roi.Reshape(3, 0);
 				reshape.ConvertTo(reshape, MatType.CV_32FC1, 1.0 / 255);
 				// Scaling to [0,1] and back by 255 returns the same 8-bit values, so a pixel of
 				// 200 stays 200.
 				reshape.ConvertTo(reshape, MatType.CV_8UC1, 255, 0);
-				System.Drawing.Bitmap bitmap = BitmapConverter.ToBitmap(reshape);
+				using System.Drawing.Bitmap bitmap = BitmapConverter.ToBitmap(reshape);
 				System.Drawing.Color color = bitmap.GetPixel(bitmap.Width / 2, bitmap.Height / 2);
 				return new Scalar(color.B, color.G, color.R);
 			} catch (Exception) { }

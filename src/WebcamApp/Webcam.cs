@@ -429,7 +429,8 @@ namespace WebcamApp
                     
                     average_sticker_colors[i].Clear();
                     preview_state[i] = most;
-                    break;
+                    i++;
+                    continue;
                 }
 
                 // Samples an inner patch, trimming 7 px top and bottom and 14 px left and right to
@@ -915,7 +916,7 @@ namespace WebcamApp
             {
                 // Probes indices 0 to 4. An index is listed when its first Read succeeds. Each
                 // window stays open about 4 s (Seconds must exceed 3) or until KEY_END.
-                VideoCapture temp_cam = new VideoCapture(i, VideoCaptureAPIs.ANY);
+                using VideoCapture temp_cam = new VideoCapture(i, VideoCaptureAPIs.ANY);
                 // Reads into the shared frame field, replacing the frame Capture draws on.
                 if (temp_cam.Read(frame))
                 {
@@ -925,7 +926,7 @@ namespace WebcamApp
                         var _seconds = DateTime.Now - _info_start_time;
                         temp_cam.Read(frame);
 
-                        Mat gray = new Mat();
+                        using Mat gray = new Mat();
                         Cv2.CvtColor(frame, gray, ColorConversionCodes.BGR2GRAY);
 
                         // Main command frame

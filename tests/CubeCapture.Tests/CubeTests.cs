@@ -70,11 +70,10 @@ namespace CubeCapture.Tests
                 Assert.Equal(Cube.StepCodeName[(int)StepCode.CubeIsSolved], lines[lines.Length - 2]);
                 Assert.Equal($"{Res.M_Total} {moves.Count}", lines[lines.Length - 1]);
 
-                // HTML: each move is a coloured square (s1..s6 in F R B L D U order) and a turn.
-                var html = new PuzzleSolving();
-                Assert.Equal(string.Empty, html.CubeCheck(Config.scandata_file));
+                // HTML, from the same PuzzleSolving: the text left its cube as scanned. Each move
+                // is a coloured square (s1..s6 in F R B L D U order) and a turn.
                 string htm = TempFile(".html");
-                html.SaveHtml(htm);
+                text.SaveHtml(htm);
                 string page = File.ReadAllText(htm);
                 var turns = Regex.Matches(page, @"<s(\d)>■</s\d>(\+90|180|-90)").Cast<Match>()
                     .Select(m => "FRBLDU"[int.Parse(m.Groups[1].Value) - 1]
