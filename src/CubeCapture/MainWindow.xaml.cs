@@ -247,7 +247,7 @@ namespace CubeCapture
                 }
                 // Asks the capture loop to regenerate its colour table on its next frame. The loop
                 // clears keyCode once Capture returns 0 or 1.
-                keyCode = 61;   // 色表の再生成
+                keyCode = KEY_RECOVER;   // 色表の再生成
                 return true;
             }
             catch (Exception error)
@@ -525,12 +525,12 @@ namespace CubeCapture
                     break;
 
                 case Key.Enter:             // センター色を測定/次へ
-                    keyCode = 6;
+                    keyCode = KEY_OMIT;
                     e.Handled = true;
                     break;
 
                 case Key.Back:              // センター色を測定/戻る
-                    keyCode = 2;
+                    keyCode = KEY_BACK;
                     e.Handled = true;
                     break;
 
@@ -549,7 +549,7 @@ namespace CubeCapture
 
         public void SetFace()
         {
-            keyCode = 10;
+            keyCode = KEY_FACE;
         }
 
         #region  ウィンドウプロシジャの実装
@@ -703,7 +703,7 @@ namespace CubeCapture
                             return DataCheck(true);
                         });
 
-                        if (-1 == ret)
+                        if (E_CANCEL_END == ret)
                             break;
 
                         if (0 == ret)
@@ -742,14 +742,14 @@ namespace CubeCapture
         /// <summary>データのチェック</summary>
         private int DataCheck(bool cancel)
         {
-            int result = 4;
+            int result = E_RETRY_END;
             if (webCamera.ResultState.Data.Count == 0)
             {
                 if (cancel)
                 {
                     if (MessageBoxResult.Yes == MsgBox.Show(this, Properties.Resources.M_QUIT, Properties.Resources.TITLE,
                         MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.No))
-                        return -1;
+                        return E_CANCEL_END;
                 }
                 else
                 {
@@ -767,7 +767,7 @@ namespace CubeCapture
             if (6 != count)
             {
                 msg = Properties.Resources.E_SCANNED;
-                result = 1;
+                result = E_INCORRECTLY_SCANNED;
                 if (webCamera.check_Predictface())
                 {
                     if (MessageBoxResult.Yes == MsgBox.Show(this, Properties.Resources.M_Face2,
@@ -783,7 +783,7 @@ namespace CubeCapture
             else if (!webCamera.scanned_successfully())
             {
                 msg = Properties.Resources.E_COLORS;        // 分類失敗
-                result = 2;
+                result = E_COLORS_NO_MATCH;
             }
             else
             {
@@ -794,7 +794,7 @@ namespace CubeCapture
                         if (MessageBoxResult.Yes == MsgBox.Show(this,
                             $"{Properties.Resources.W_COMPLETION} {Properties.Resources.M_QUIT}",
                             Properties.Resources.TITLE, MessageBoxButton.YesNo, MessageBoxImage.Information, MessageBoxResult.No))
-                            return -1;
+                            return E_CANCEL_END;
                     }
                     else
                     {
@@ -815,7 +815,7 @@ namespace CubeCapture
                 {
                     if (MessageBoxResult.Yes == MsgBox.Show(this, $"{msg} {Properties.Resources.M_QUIT}",
                         Properties.Resources.TITLE, MessageBoxButton.YesNo, MessageBoxImage.Warning, MessageBoxResult.No))
-                        return -1;
+                        return E_CANCEL_END;
                 }
                 else if (!string.IsNullOrEmpty(msg))
                 {
@@ -1040,19 +1040,19 @@ namespace CubeCapture
         {
             // Key codes are consumed by webCamera.Capture on the next frame. Their meanings are
             // set by Webcam.
-            keyCode = 62;
+            keyCode = KEY_SAVE;
         }
 
         private void btnCheck_Click(object sender, RoutedEventArgs e)
         {
-            keyCode = 48;
+            keyCode = KEY_END;
         }
 
         private void btnLoad_Click(object sender, RoutedEventArgs e)
         {
             if (WebcamApp.Config.isResultState)
             {
-                keyCode = 61;   // 色表の再生成
+                keyCode = KEY_RECOVER;   // 色表の再生成
             }
             else
             {
@@ -1063,7 +1063,7 @@ namespace CubeCapture
 
         private void btnCalibration_Click(object sender, RoutedEventArgs e)
         {
-            keyCode = 46;
+            keyCode = KEY_CALIBRATE;
         }
     }
 }

@@ -61,7 +61,8 @@ namespace CubeCapture
         //移動
         private void Move_Click(object sender, RoutedEventArgs e)
         {
-            ControlLibrary.Win32API.SendMessage(Handle, 0x0112, (IntPtr)0xF010, IntPtr.Zero);	//WM_SYSCOMMAND, SC_MOVE
+            ControlLibrary.Win32API.SendMessage(Handle, ControlLibrary.Win32API.WM_SYSCOMMAND,
+                new IntPtr(ControlLibrary.Win32API.SC_MOVE), IntPtr.Zero);
         }
 
         //閉
