@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Media.Imaging;
 using OpenCvSharp;
 using OpenCvSharp.WpfExtensions;
 using Application = System.Windows.Application;
@@ -216,7 +215,7 @@ namespace WebcamApp
                     double area = Cv2.ContourArea(contour, false);
                     Rect roi = Cv2.BoundingRect(approx);
 
-                    float aspect_ratio = (float)roi.Width / (float)roi.Height;
+                    float aspect_ratio = (float)roi.Width / roi.Height;
                     // Keeps near-squares 30 to 60 px wide whose contour area exceeds 40% of width
                     // squared, which rejects thin or open outlines. With the aspect limits, a 30
                     // px wide square can be 25 to 37.5 px high.
@@ -316,13 +315,13 @@ namespace WebcamApp
             }
 
             // Contours are present in unstable order; Sort them
-            List<Rect> ordered_contours_by_x = final_contours.OrderBy(n => n.Y).ToList();
+            List<Rect> ordered_contours_by_y = final_contours.OrderBy(n => n.Y).ToList();
             // After ordering by Y, each group of three is sorted by X, giving row-major order with
             // the centre sticker at index 4, which draw_contours and calibration rely on. A
             // strongly tilted face can put a sticker into the wrong row.
-            List<Rect> slices = ordered_contours_by_x.Skip(0).Take(3).OrderBy(n => n.X).ToList();
-            slices.AddRange(ordered_contours_by_x.Skip(3).Take(3).OrderBy(n => n.X).ToList());
-            slices.AddRange(ordered_contours_by_x.Skip(6).Take(3).OrderBy(n => n.X).ToList());
+            List<Rect> slices = ordered_contours_by_y.Skip(0).Take(3).OrderBy(n => n.X).ToList();
+            slices.AddRange(ordered_contours_by_y.Skip(3).Take(3).OrderBy(n => n.X).ToList());
+            slices.AddRange(ordered_contours_by_y.Skip(6).Take(3).OrderBy(n => n.X).ToList());
             return slices;
         }
 
@@ -417,12 +416,12 @@ namespace WebcamApp
                     }
                     // Get the most common appeared value
                     Scalar most = new Scalar(0);
-                    int COUNT = int.MinValue;
+                    int most_count = int.MinValue;
                     foreach (var item in counts)
                     {
-                        if (COUNT < item.Value)
+                        if (most_count < item.Value)
                         {
-                            COUNT = item.Value;
+                            most_count = item.Value;
                             most = item.Key;
                         }
                     }
@@ -488,13 +487,13 @@ namespace WebcamApp
                     // name. Entries without exactly 9 values are skipped.
                     string obtained_side = GridTable[face[4]].name;
 
-                    Scalar[] COLOR_FACE = new Scalar[9];
+                    Scalar[] face_colors = new Scalar[9];
 
                     for (int i = 0; i < 9; i++)
                     {
-                        COLOR_FACE[i] = ColorDetection.cube_color_palette.Get(GridTable[face[i]].name);
+                        face_colors[i] = ColorDetection.cube_color_palette.Get(GridTable[face[i]].name);
                     }
-                    result_state.Set(obtained_side, COLOR_FACE);
+                    result_state.Set(obtained_side, face_colors);
                     draw_snapshot_stickers();
                 }
             }
@@ -586,13 +585,13 @@ namespace WebcamApp
         public void draw_2d_cube_state()
         {
             int padding = 6;
-            // 46 equals the span of three 14 px tiles at a 16 px pitch (2*16+14), so each face
-            // block is 46 px wide with 6 px between blocks.
-            int _vsize = KEY_CALIBRATE;
+            // A face block spans three 14 px tiles at a 16 px pitch (2*16+14 = 46 px), with 6 px
+            // between blocks.
+            int _vsize = MINI_STICKER_AREA_TILE_SIZE * 3 + MINI_STICKER_AREA_TILE_GAP * 2;
             // Anchors the 4×3 net in the bottom-right corner. At 640×480 the left edge is
             // 640-184-18-20 = 418 and the top is 480-138-12-20 = 310.
-            int vertical_offset = width - _vsize * 4 - padding * 3 - STICKER_AREA_OFFSET /* Right window */;
-            int horizontal_offset = height - _vsize * 3 - padding * 2 - STICKER_AREA_OFFSET /* Left top window */;
+            int offset_x = width - _vsize * 4 - padding * 3 - STICKER_AREA_OFFSET /* Right window */;
+            int offset_y = height - _vsize * 3 - padding * 2 - STICKER_AREA_OFFSET /* Left top window */;
 
             foreach (CubeCompos vertex in GridTable)
             {
@@ -602,10 +601,10 @@ namespace WebcamApp
                     for (int x = 0; x < 3; x++)
                     {
                         // The term 14*x/7 adds 2 px per step, giving the 16 px tile pitch.
-                        int _vx1 = vertical_offset
+                        int _vx1 = offset_x
                             + MINI_STICKER_AREA_TILE_SIZE * x + MINI_STICKER_AREA_TILE_SIZE * x / 7 /* Get horizontal gap / 2 */
                             + (_vsize + padding) * vertex.x; // Render along vertex
-                        int _vy1 = horizontal_offset
+                        int _vy1 = offset_y
                             + MINI_STICKER_AREA_TILE_SIZE * y + MINI_STICKER_AREA_TILE_SIZE * y / 7 /* Get vertical gap / 2 */
                             + (_vsize + padding) * vertex.y; // Render along vertex
                         int _vx2 = _vx1 + MINI_STICKER_AREA_TILE_SIZE;
@@ -854,14 +853,13 @@ namespace WebcamApp
             }
 
             // Show images
-            WriteableBitmap temp_bitmap = null;
             // Invoke is synchronous, so the bitmap is built from frame before the next Read
             // overwrites the shared Mat.
             Application.Current.Dispatcher.Invoke(() =>
             {
                 
                 // Convert and draw immediately
-                ImageData.Source = temp_bitmap = frame.ToWriteableBitmap();
+                ImageData.Source = frame.ToWriteableBitmap();
             });
             // End 0, Continue 1, Command 2
             if (key == 0)
