@@ -41,16 +41,15 @@ namespace CubeCapture
       Win32API.SetProcessDpiAwarenessContext(Win32API.DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE_V2);
       base.OnStartup(e);
       Environment.SetEnvironmentVariable("OPENCV_VIDEOIO_MSMF_ENABLE_HW_TRANSFORMS", "0");
-      var StoreLocal = Libs.GetStoreLocal(Environment.GetCommandLineArgs()[0],
-                         "21568A.JalveZo.CubeCapture", out var LocalPath);
-      StoreApp = StoreLocal;
-      WorkPath = AssemblyData.GetFilePath(Assembly.GetExecutingAssembly(), LocalPath);
+      StoreApp = Libs.GetStoreLocal(Environment.GetCommandLineArgs()[0],
+                         "21568A.JalveZo.CubeCapture", out var localPath);
+      WorkPath = AssemblyData.GetFilePath(Assembly.GetExecutingAssembly(), localPath);
       ColorTheme.DllHook(false, true);
       string cultureinfo = string.Empty;
       var colors = string.Empty;
       var names = string.Empty;
       var owner = string.Empty;
-      var floor = string.Empty;
+      var file = string.Empty;
       foreach (var arg in Libs.ArgumentSplit(e.Args, ArgsURL, out var url))
       {
         // Options accept "-" or "/" and any case. Lowercasing also lowercases the /cr: and /nm:
@@ -78,7 +77,7 @@ namespace CubeCapture
         }
         if (opt.StartsWith("/fl:"))
         {
-          floor = opt.Substring(4);
+          file = opt.Substring(4);
         }
       }
       // Owner mode needs /hd: to parse as an int. Otherwise OwnerHandle stays zero and BatchArgs
@@ -86,7 +85,7 @@ namespace CubeCapture
       if (int.TryParse(owner, out var hd))
       {
         OwnerHandle = new IntPtr(hd);
-        BatchArgs = $"/hd:{owner} /cr:{colors} /nm:{names} /fl:{floor}";
+        BatchArgs = $"/hd:{owner} /cr:{colors} /nm:{names} /fl:{file}";
       }
       //カレントアプリ
       if ( !_currentApp.CheckCurrent(MxKey, BatchArgs, true) )
@@ -160,10 +159,10 @@ namespace CubeCapture
         using (var buf = new StreamReader(filepath, Encoding.UTF8))
         {
           var data = Codeplex.Data.DynamicJson.Parse(buf.ReadToEnd());
-          var dates = data["result_data"];
+          var resultData = data["result_data"];
           foreach (var ar in WebcamApp.Webcam.GridTable)
           {
-            var line = dates[ar.name];
+            var line = resultData[ar.name];
             // A face with fewer than 9 entries leaves the rest null. More than 9 throws into the
             // catch below.
             var array = new string[9];
@@ -177,33 +176,33 @@ namespace CubeCapture
           }
         }
         // Only the first six GridTable entries are used. Each name must be one of the six cases so
-        // that inp points at its block.
+        // that offset points at its block.
         for (int i = 0; i < 6; i++)
         {
           var ca = WebcamApp.Webcam.GridTable[i];
           var ary = tables[ca.name];
-          var inp = 0;
+          var offset = 0;
           switch(ca.name)
           {
-            case "FRONT": inp = 1; break;
-            case "RIGHT": inp = 10; break;
-            case "BACK":  inp = 19; break;
-            case "LEFT":  inp = 28; break;
-            case "DOWN":  inp = 37; break;
-            case "UP":    inp = 46; break;
+            case "FRONT": offset = 1; break;
+            case "RIGHT": offset = 10; break;
+            case "BACK":  offset = 19; break;
+            case "LEFT":  offset = 28; break;
+            case "DOWN":  offset = 37; break;
+            case "UP":    offset = 46; break;
           }
           for (int j = 0; j < 9; j++)
           {
-            carray[inp + j] = ary[j];
+            carray[offset + j] = ary[j];
           }
         }
-        var solution = new CubicSolver.CubicSolver(App.WorkPath);
-        var solv = solution.Solver(carray);
-        if (string.IsNullOrEmpty(solv))
+        var solver = new CubicSolver.CubicSolver(App.WorkPath);
+        var solution = solver.Solver(carray);
+        if (string.IsNullOrEmpty(solution))
         {
           return "Solution not found.";
         }
-        SolverCode = solv;
+        SolverCode = solution;
         return string.Empty;
       }
       catch (Exception ex)
@@ -300,19 +299,19 @@ namespace CubeCapture
         html.Append("<li>");
         var tcnt = 0;
         cnt = 0;
-        foreach (var ald in alg)
+        foreach (var move in alg)
         {
           // The first move on a line has no separator. After that, every third move is preceded by
           // an arrow, the rest by a space.
           var rep = cnt is 0 ? string.Empty : 0 == cnt % 3 ? " ⇒ " : " ";
           // D and any unlisted code fall through to FaceName[0].
-          int no = PuzzleSolving.NameToColorNo('F' == ald.code ? Cube.FaceName[2] :
-                   'B' == ald.code ? Cube.FaceName[4] :
-                   'L' == ald.code ? Cube.FaceName[1] :
-                   'R' == ald.code ? Cube.FaceName[3] :
-                   'U' == ald.code ? Cube.FaceName[5] :
-                                     Cube.FaceName[0]);
-          var ang = -90 == ald.angle ? "-90" : 90 == ald.angle ? "+90" : "180";
+          int no = PuzzleSolving.NameToColorNo('F' == move.code ? Cube.FaceName[2] :
+                   'B' == move.code ? Cube.FaceName[4] :
+                   'L' == move.code ? Cube.FaceName[1] :
+                   'R' == move.code ? Cube.FaceName[3] :
+                   'U' == move.code ? Cube.FaceName[5] :
+                                      Cube.FaceName[0]);
+          var ang = -90 == move.angle ? "-90" : 90 == move.angle ? "+90" : "180";
           html.Append($"{rep}<s{no}>■</s{no}>{ang}");
           cnt++;
           tcnt++;
