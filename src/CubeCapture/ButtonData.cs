@@ -42,13 +42,13 @@ namespace CubeCapture
         /// <summary>
         /// カメラ画像ボタンのコンストラクタ
         /// </summary>
-        public ButtonData(Button btn, Color col, string nem, string fce)
+        public ButtonData(Button btn, Color col, string name, string face)
         {
             button = btn;
             color = col;
             // face is set before Name because the Name setter builds the tooltip from it.
-            face = fce;
-            Name = nem;
+            this.face = face;
+            Name = name;
             // The field is set directly, so the button is painted here rather than through the
             // Color setter.
             SetColor(button, System.Windows.Media.Color.FromRgb(color.R, color.G, color.B));
@@ -56,10 +56,10 @@ namespace CubeCapture
         /// <summary>
         /// ボタン色設定
         /// </summary>
-        public void SetColor(Button buttn, System.Windows.Media.Color color)
+        public void SetColor(Button btn, System.Windows.Media.Color color)
         {
-            buttn.Foreground = new System.Windows.Media.SolidColorBrush(ControlLibrary.ColorCheck.chooseTextColor(color));
-            buttn.Background = new System.Windows.Media.SolidColorBrush(color);
+            btn.Foreground = new System.Windows.Media.SolidColorBrush(ControlLibrary.ColorCheck.chooseTextColor(color));
+            btn.Background = new System.Windows.Media.SolidColorBrush(color);
         }
         /// <summary>
         /// カメラ画像のボタン色を変更

@@ -25,7 +25,7 @@ namespace CubeCapture
     public ColorName(int no, ButtonData btn, List<ColorData> colors)
     {
       InitializeComponent();
-      Loaded += ColorNmae_Loaded;
+      Loaded += ColorName_Loaded;
       colorBtn_No = no;
       colorCmb.ItemsSource = colors;
       // Runs before SelectionChanged is subscribed, so the initial selection raises no EventColor.
@@ -47,7 +47,7 @@ namespace CubeCapture
       nameTxt.Text = btn.name;
       colorCmb.SelectionChanged += colorCmb_SelectionChanged;
     }
-    private void ColorNmae_Loaded(object sender, RoutedEventArgs e)
+    private void ColorName_Loaded(object sender, RoutedEventArgs e)
     {
       _Theme.Setup(this, false, true, true);
       // Added on Loaded because the window handle exists only once the window is shown.

@@ -56,33 +56,33 @@ namespace CubicSolver
 
 					foreach( var compo in WebcamApp.Webcam.GridTable )
 					{
-						dynamic L3 = result_data[ compo.name ];
-						string[] LineU = new string[ 9 ];
+						dynamic side = result_data[ compo.name ];
+						string[] letters = new string[ 9 ];
 						int idx = 0;
-						// More than nine entries for a face would overrun LineU; fewer leave null
+						// More than nine entries for a face would overrun letters; fewer leave null
 						// stickers that fail the piece lookup.
-						foreach( var item in L3 ) LineU[ idx++ ] = item;
-						cubeString[ compo.name ] = LineU;
+						foreach( var item in side ) letters[ idx++ ] = item;
+						cubeString[ compo.name ] = letters;
 					}
 				}
 
-				for( int jj = 0; jj < 6; jj++ )
+				for( int i = 0; i < 6; i++ )
 				{
-					var compo = WebcamApp.Webcam.GridTable[ jj ];
-					string[] Line2 = cubeString[ compo.name ];
-					int top = 0;
+					var compo = WebcamApp.Webcam.GridTable[ i ];
+					string[] letters = cubeString[ compo.name ];
+					int offset = 0;
 					switch( compo.name )
 					{
-						case "FRONT": top =  1; break;
-						case "RIGHT": top = 10; break;
-						case "BACK" : top = 19; break;
-						case "LEFT" : top = 28; break;
-						case "DOWN" : top = 37; break;
-						case "UP"   : top = 46; break;
+						case "FRONT": offset =  1; break;
+						case "RIGHT": offset = 10; break;
+						case "BACK" : offset = 19; break;
+						case "LEFT" : offset = 28; break;
+						case "DOWN" : offset = 37; break;
+						case "UP"   : offset = 46; break;
 					}
-					for( int ii = 0; ii < 9; ii++ )
+					for( int j = 0; j < 9; j++ )
 					{
-						block[ top+ii ] = Line2[ ii ];
+						block[ offset+j ] = letters[ j ];
 					}
 				}
 				

@@ -59,7 +59,7 @@ namespace WebcamApp {
 		public static (string, Scalar, double) get_closest_color(Scalar bgr) {
 			Scalar LabColor = CIEDE2000.BGRToLab(bgr);
 			string closestColorName = "";
-			Scalar closestColorHSV = new Scalar();
+			Scalar closestColor = new Scalar();
 			// Starts at MaxValue so the first palette entry always wins; with an empty palette the
 			// name stays "" and the distance stays MaxValue.
 			double closestC = double.MaxValue;
@@ -67,11 +67,11 @@ namespace WebcamApp {
 				double c = CIEDE2000.ciede2000(LabColor, CIEDE2000.BGRToLab(node.color));
 				if (c < closestC) {
 					closestColorName = node.name;
-					closestColorHSV = node.color;
+					closestColor = node.color;
 					closestC = c;
 				}
 			}
-			return (closestColorName, closestColorHSV, closestC);
+			return (closestColorName, closestColor, closestC);
 		}
 
 		// BGRの各色の近似値を回転記号に変換する
