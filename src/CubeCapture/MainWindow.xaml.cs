@@ -933,7 +933,7 @@ namespace CubeCapture
             });
         }
 
-        /// <summary>Three - Phase Algorithm</summary>
+        /// <summary>Layer method</summary>
         private void PuzzleSolving(string file)
         {
             PuzzleSolving solve = new PuzzleSolving();

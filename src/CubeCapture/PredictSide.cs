@@ -294,7 +294,7 @@ namespace CubeCapture
 			}
 
 			// True for DF and every later type, whose two faces share an edge.
-			_complexEdge = (int)FaceType.DF <= (int)_faceType;
+			_complexEdge = FaceType.DF <= _faceType;
 			return true;
 		}
 
@@ -374,7 +374,7 @@ namespace CubeCapture
 				validPairs.Add((v[0], v[1]));
 			}
 
-			// 2. 配列を初期化
+			// 配列を初期化
 			int[] assignment = new int[validPairs.Count];
 			bool[] usedSlots = new bool[slots.Count];
 
@@ -382,7 +382,7 @@ namespace CubeCapture
 			_answer.Clear();
 			_solutions.Clear();
 
-			// 3. 再帰探索スタート
+			// 再帰探索スタート
 			EnumerateAssignments(0, validPairs, slots, assignment, usedSlots);
 
 			await Task.Delay(2);
@@ -720,8 +720,8 @@ namespace CubeCapture
 				int facet0 = faceError[0].Item1;
 				int facet1 = faceError[1].Item1;
 
-				List<int[]> findL = unUsed.FindAll((n) => { return (n[0] == facet0) || (n[1] == facet0) || (n[2] == facet0); }).ToList();
-				List<int[]> findR = unUsed.FindAll((n) => { return (n[0] == facet1) || (n[1] == facet1) || (n[2] == facet1); }).ToList();
+				List<int[]> findL = unUsed.FindAll((n) => { return (n[0] == facet0) || (n[1] == facet0) || (n[2] == facet0); });
+				List<int[]> findR = unUsed.FindAll((n) => { return (n[0] == facet1) || (n[1] == facet1) || (n[2] == facet1); });
 
 				if ((null == findL) || (null == findR))
 				{
@@ -883,15 +883,15 @@ namespace CubeCapture
 			// remove unused edge pair list
 			int target = _complexEdge ? (int)_faceType - (int)FaceType.DF : (int)_faceType;
 			int setface = _complexEdge ? 5 : 4;
-			var eee = _complexEdge ? EdgeOut2 : EdgeOut1;
+			var edgeOut = _complexEdge ? EdgeOut2 : EdgeOut1;
 
 			// Removes the colour pairs of edges touching neither hidden face: four for opposite
 			// faces, five for neighbouring ones, leaving eight or seven pairs. A pair not found in
 			// vEdge is skipped, which leaves more pairs than slots.
 			for (int i = 0; i < setface; i++)
 			{
-				int x = _faceArray[eee[target, i, 0]];
-				int y = _faceArray[eee[target, i, 1]];
+				int x = _faceArray[edgeOut[target, i, 0]];
+				int y = _faceArray[edgeOut[target, i, 1]];
 
 				var remain = vEdge.Find((int[] n) => { return ((x == n[0]) && (y == n[1])) || ((x == n[1]) && (y == n[0])); });
 				if (null != remain)

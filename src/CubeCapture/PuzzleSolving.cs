@@ -222,13 +222,13 @@ namespace CubeCapture
                 {
                     // Requires at least six GridTable entries.
                     CubeCompos fReg = Webcam.GridTable[fc];
-                    var json = cube[fReg.name];
+                    var letters = cube[fReg.name];
                     for (int i = 0; i < 8; i++)
                     {
                         var ii = idx[i];
                         // Letters map to face numbers D0 L1 F2 R3 B4 U5; anything else, including
                         // a null slot, becomes -1.
-                        switch (json[ii])
+                        switch (letters[ii])
                         {
                             case "F": ii = 2; break;
                             case "R": ii = 3; break;
@@ -417,11 +417,11 @@ namespace CubeCapture
                     if (maxwidth < width)
                         maxwidth = width;
                 }
-                string keycode = Properties.Resources.M_Front;
+                string cell = Properties.Resources.M_Front;
                 string top = Properties.Resources.M_Upper;
-                int kcwd = SJIS.GetByteCount(Properties.Resources.M_Front);
-                if (maxwidth < kcwd)
-                    maxwidth = kcwd;
+                int cellwd = SJIS.GetByteCount(Properties.Resources.M_Front);
+                if (maxwidth < cellwd)
+                    maxwidth = cellwd;
                 int topwd = SJIS.GetByteCount(Properties.Resources.M_Upper);
                 if (maxwidth < topwd)
                     maxwidth = topwd;
@@ -430,36 +430,36 @@ namespace CubeCapture
                 // PadRight counts characters, so the target is shifted by the byte surplus; e.g. a
                 // two-character full-width name of 4 bytes with maxwidth 6 pads to 4 characters, 6
                 // bytes.
-                keycode = keycode.PadRight(maxwidth - kcwd + keycode.Length);
+                cell = cell.PadRight(maxwidth - cellwd + cell.Length);
                 top = top.PadRight(maxwidth - topwd + top.Length);
-                tr.WriteLine("[ " + keycode + top + "] [ " + Properties.Resources.M_LUR8 + " ]");
+                tr.WriteLine("[ " + cell + top + "] [ " + Properties.Resources.M_LUR8 + " ]");
                 // (front, upper) face pairs for faces 0..5: D with F above, faces 1 to 4 with U
                 // above, U with B above.
-                int[] f2 = { 0, 2, 1, 5, 2, 5, 3, 5, 4, 5, 5, 4 };
+                int[] frontUpper = { 0, 2, 1, 5, 2, 5, 3, 5, 4, 5, 5, 4 };
                 int no = 0;
                 for (int i = 0; i < 6; i++)
                 {
                     int ind = i * 2;
-                    keycode = Cube.FaceName[f2[ind]];
-                    top = Cube.FaceName[f2[ind + 1]];
-                    kcwd = SJIS.GetByteCount(keycode);
+                    cell = Cube.FaceName[frontUpper[ind]];
+                    top = Cube.FaceName[frontUpper[ind + 1]];
+                    cellwd = SJIS.GetByteCount(cell);
                     topwd = SJIS.GetByteCount(top);
-                    keycode = keycode.PadRight(maxwidth - kcwd + keycode.Length);
+                    cell = cell.PadRight(maxwidth - cellwd + cell.Length);
                     top = top.PadRight(maxwidth - topwd + top.Length);
-                    string s = "[ " + keycode + top + "]";
+                    string s = "[ " + cell + top + "]";
                     StringBuilder sb = new StringBuilder();
                     // no runs 0..47 over the six rows, the same face * 8 layout CubeImage reads;
                     // each row lists that face's eight stickers.
-                    keycode = Cube.FaceName[tempCube.FaceColor(no++)];
-                    kcwd = SJIS.GetByteCount(keycode);
-                    keycode = keycode.PadRight(maxwidth - kcwd + keycode.Length);
-                    sb.Append(s + " [ " + keycode);
+                    cell = Cube.FaceName[tempCube.FaceColor(no++)];
+                    cellwd = SJIS.GetByteCount(cell);
+                    cell = cell.PadRight(maxwidth - cellwd + cell.Length);
+                    sb.Append(s + " [ " + cell);
                     for (int j = 0; j < 7; j++)
                     {
-                        keycode = Cube.FaceName[tempCube.FaceColor(no++)];
-                        kcwd = SJIS.GetByteCount(keycode);
-                        keycode = keycode.PadRight(maxwidth - kcwd + keycode.Length);
-                        sb.Append(keycode);
+                        cell = Cube.FaceName[tempCube.FaceColor(no++)];
+                        cellwd = SJIS.GetByteCount(cell);
+                        cell = cell.PadRight(maxwidth - cellwd + cell.Length);
+                        sb.Append(cell);
                     }
                     sb.Append("]");
                     tr.WriteLine(sb.ToString());
