@@ -114,10 +114,10 @@ namespace WebcamApp
 				br.ReadBytes(5);
 
 				// 결과 등록
-				var task = new CubeColor();
-				task.name = name;
-				task.color32 = color;
-				vData.Add(task);
+				var entry = new CubeColor();
+				entry.name = name;
+				entry.color32 = color;
+				vData.Add(entry);
 			}
 		}
 
@@ -128,9 +128,9 @@ namespace WebcamApp
 		public void Serialize(BinaryWriter bw)
 		{
 			bw.Write(vData.Count);
-			foreach (var task in vData)
+			foreach (var entry in vData)
 			{
-				task.Serialize(bw);
+				entry.Serialize(bw);
 			}
 		}
 
@@ -141,9 +141,9 @@ namespace WebcamApp
 
 			for (int i = 0; i < nCount; ++i)
 			{
-				var task = new CubeColor();
-				task.Deserialize(br);
-				vData.Add(task);
+				var entry = new CubeColor();
+				entry.Deserialize(br);
+				vData.Add(entry);
 			}
 		}
 	}
@@ -298,19 +298,19 @@ namespace WebcamApp
 				br.ReadBytes(5);
 
 				// 결과 등록
-				var task = new SideColor();
-				task.name = name;
-				task.colors32 = cs;
-				vData.Add(task);
+				var entry = new SideColor();
+				entry.name = name;
+				entry.colors32 = cs;
+				vData.Add(entry);
 			}
 		}
 
 		public void Serialize(BinaryWriter bw)
 		{
 			bw.Write(vData.Count);
-			foreach (var task in vData)
+			foreach (var entry in vData)
 			{
-				task.Serialize(bw);
+				entry.Serialize(bw);
 			}
 		}
 
@@ -321,9 +321,9 @@ namespace WebcamApp
 
 			for (int i = 0; i < nCount; ++i)
 			{
-				var task = new SideColor();
-				task.Deserialize(br);
-				vData.Add(task);
+				var entry = new SideColor();
+				entry.Deserialize(br);
+				vData.Add(entry);
 			}
 		}
 	}
