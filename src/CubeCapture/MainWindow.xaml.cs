@@ -603,16 +603,16 @@ namespace CubeCapture
             string file = string.Empty;
             // Tokens are split on spaces, so no value can contain a space. Trailing commas are
             // stripped from /cr: and /nm: lists.
-            foreach (var i in args.Split(' '))
+            foreach (var token in args.Split(' '))
             {
-                if (i.StartsWith("/hd:"))
-                    hd = i.Substring(4);
-                if (i.StartsWith("/cr:"))
-                    color = i.Substring(4).TrimEnd(',');
-                if (i.StartsWith("/nm:"))
-                    name = i.Substring(4).TrimEnd(',');
-                if (i.StartsWith("/fl:"))
-                    file = i.Substring(4);
+                if (token.StartsWith("/hd:"))
+                    hd = token.Substring(4);
+                if (token.StartsWith("/cr:"))
+                    color = token.Substring(4).TrimEnd(',');
+                if (token.StartsWith("/nm:"))
+                    name = token.Substring(4).TrimEnd(',');
+                if (token.StartsWith("/fl:"))
+                    file = token.Substring(4);
             }
             // /hd: carries the owner window handle as a decimal int. A value that does not parse
             // leaves the previous handle unchanged.

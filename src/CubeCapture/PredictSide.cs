@@ -557,7 +557,7 @@ namespace CubeCapture
 
 			int[] result = CopyData();
 
-			var rr = _answer[no];
+			var answer = _answer[no];
 
 			int i = 0;
 			int p = 0;
@@ -569,8 +569,8 @@ namespace CubeCapture
 					int x = GetFace(0, i);
 					int y = GetFace(1, i);
 
-					result[x] = rr[p];
-					result[y] = rr[p + 8];
+					result[x] = answer[p];
+					result[y] = answer[p + 8];
 
 					p++;
 				}
@@ -908,8 +908,8 @@ namespace CubeCapture
 			// face_data ends with exactly two nine-cell arrays, first hidden face first.
 			WebcamApp.Webcam.face_data.Clear();
 
-			int[] uu = new int[9];
-			int[] ll = new int[9];
+			int[] first = new int[9];
+			int[] second = new int[9];
 
 			int[] color =
 			{
@@ -944,19 +944,19 @@ namespace CubeCapture
 			{
 				if (4 == i)
 				{
-					uu[4] = center[(int)_faceType, 0];
-					ll[4] = center[(int)_faceType, 1];
+					first[4] = center[(int)_faceType, 0];
+					second[4] = center[(int)_faceType, 1];
 				}
 				else
 				{
 					// Every facelet of both faces must hold a colour from 0 to 5 here.
-					uu[i] = color[result[CamFace[Face2[(int)_faceType, 0], i]]];
-					ll[i] = color[result[CamFace[Face2[(int)_faceType, 1], i]]];
+					first[i] = color[result[CamFace[Face2[(int)_faceType, 0], i]]];
+					second[i] = color[result[CamFace[Face2[(int)_faceType, 1], i]]];
 				}
 			}
 
-			WebcamApp.Webcam.face_data.Add(uu);
-			WebcamApp.Webcam.face_data.Add(ll);
+			WebcamApp.Webcam.face_data.Add(first);
+			WebcamApp.Webcam.face_data.Add(second);
 		}
 
 		// enable find true

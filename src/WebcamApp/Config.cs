@@ -159,8 +159,8 @@ namespace WebcamApp {
 						// returns null.
 						var value = new string[9];
 						int index = 0;
-						foreach (dynamic formula in side) {
-							value[index] = formula;
+						foreach (dynamic letter in side) {
+							value[index] = letter;
 							index++;
 						}
 						result[name] = value;
